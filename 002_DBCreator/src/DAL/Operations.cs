@@ -51,7 +51,17 @@ namespace DBCreator.DAL
         }
         public bool executeSql(string Sql)
         {
-             return false;
+            bool ret = false;
+            try
+            {
+                myServer.ConnectionContext.ExecuteNonQuery(Sql);
+                ret = true;
+            }
+            catch (SqlServerManagementException ex)
+            {
+                string exstr = ex.ToString();
+            }
+            return ret;
         }
         public bool executeCommand(string Sql)
         {
@@ -108,8 +118,8 @@ namespace DBCreator.DAL
             return ret;
         }
         public bool BuildDB(string Sql)
-        {            
-             return false;
+        {
+            return Create_DB() && executeCommand(Sql);
         }
     }
 }

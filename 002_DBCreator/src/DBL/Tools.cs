@@ -10,7 +10,7 @@ namespace DBCreator.DBL
         public int AppNo { get; set; }
         /// <summary>
         /// Reads every settings file through one cxml instance, resetting FilePath for each file,
-        /// so each entry comes from its own file.
+        /// so each entry comes from its own file; a file with no entry for AppNO adds nothing.
         /// </summary>
         private List<database> ReadJointFile()
         {
@@ -20,7 +20,8 @@ namespace DBCreator.DBL
             foreach (string s in files)
             {
                 my.FilePath = s;
-                myDb.Add(my.readJointFile());
+                database entry = my.readJointFile();
+                if (entry != null) myDb.Add(entry);
             }
             return myDb;
         }

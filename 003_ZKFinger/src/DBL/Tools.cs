@@ -6,12 +6,13 @@ namespace ZKFinger.DBL
     public class Tools
     {
         /// <summary>
-        /// Replaces the shared list with every row of FingerPrintMC.
+        /// Replaces the shared list with every row of FingerPrintMC, each with its ping status.
         /// </summary>
         public static void LoadDevices()
         {
            
-            Singletone.DevLst = new Device().lst();
+            Singletone.DevLst = new DAL.Device().lst();
+            Check_Connectivity();
         }
 
         /// <summary>

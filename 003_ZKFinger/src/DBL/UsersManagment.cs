@@ -20,7 +20,7 @@ namespace ZKFinger.DBL
             frm.ShowDialog();
             if (frm.SelectedDevice != null && frm.SelectedDevice.Count > 0)
             {
-                foreach (Device item in frm.SelectedDevice)
+                foreach (Entity.Device item in frm.SelectedDevice)
                 {
                     ZKHelper zk = new ZKHelper();
                     zk.IP_Address = item.FP_IP;

@@ -11,10 +11,30 @@ namespace ZKFinger.DBL
     public class zkListners
     {
         List<CZKEMClass> zkList = new List<CZKEMClass>();
-        Attendance dal = new ZKFinger.DAL.Attendance();
+        ZKFinger.DAL.Attendance dal = new ZKFinger.DAL.Attendance();
         public int Count { get; set; }
         public string LastAtt = "";
         public int AttCount = 0;
+
+        /// <summary>
+        /// Connects to every terminal of Singletone.DevLst as Device.Connect does and hands its
+        /// punches to the handler; Count is the number connected.
+        /// </summary>
+        public void Connect()
+        {
+            foreach (Entity.Device dev in Singletone.DevLst)
+            {
+                CZKEMClass zk = new CZKEMClass();
+                zk.SetCommPassword(dev.Com_PSWD);
+                if (zk.Connect_Net(dev.FP_IP, Int32.Parse(dev.FP_Port)))
+                {
+                    zk.RegEvent(1, 65535);
+                    zk.OnAttTransactionEx += AxCZKEM1_OnAttTransactionEx;
+                    zkList.Add(zk);
+                }
+            }
+            Count = zkList.Count;
+        }
 
         public void Disconnect()
         {
