@@ -8,7 +8,7 @@ out=tests/bin/Debug/net48
 data=$(mktemp -d)
 dotnet stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll 14330 "$data" sa sa > "$data/server.log" 2>&1 &
 server=$!
-trap 'kill $server; rm -rf "$data"' EXIT
+trap 'kill $server 2>/dev/null || cat "$data/server.log"; rm -rf "$data"' EXIT
 for i in $(seq 50); do (echo > /dev/tcp/127.0.0.1/14330) 2>/dev/null && break; sleep 0.2; done
 # The runner is copied beside the tests, so that the program's folder is the tests' folder.
 cp "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.3/tools/net48/* $out/
