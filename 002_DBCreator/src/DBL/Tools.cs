@@ -38,8 +38,9 @@ namespace DBCreator.DBL
         }
         public IDataBase.IDataBase db;
          /// <summary>
-         /// When no settings file exists, the options dialog runs and the files are read again. If
-         /// the user still saves nothing, my[0] throws. Only the first file found is used.
+         /// When no settings file holds an entry for AppNo, the options dialog runs and the files are
+         /// read again. If the user still saves nothing, my[0] throws. Only the first entry found is
+         /// used.
          /// </summary>
          public void DataBaseSettings()
         {
