@@ -58,6 +58,15 @@ namespace zkemkeeper
         public event AttTransactionExHandler OnAttTransactionEx;
         public event DisConnectedHandler OnDisConnected;
 
+        /// <summary>The terminal at ip and port, made on first use.</summary>
+        static Terminal At(IPAddress ip, int port)
+        {
+            Terminal t;
+            lock (Terminals)
+                if (!Terminals.TryGetValue(ip + ":" + port, out t)) Terminals[ip + ":" + port] = t = new Terminal();
+            return t;
+        }
+
         static string FingerKey(string user, int index) { return user + "#" + index; }
 
         // Every call but Connect_Net and SetCommPassword needs a connection.
@@ -77,11 +86,7 @@ namespace zkemkeeper
                 lastError = ERR_REFUSED;
                 return false;
             }
-            lock (Terminals)
-            {
-                string key = ip + ":" + Port;
-                if (!Terminals.TryGetValue(key, out term)) Terminals[key] = term = new Terminal();
-            }
+            term = At(ip, Port);
             return Ok();
         }
 
@@ -234,8 +239,7 @@ namespace zkemkeeper
         /// </summary>
         public static void Punch(string IPAdd, int Port, string EnrollNumber, int VerifyMode, int InOutMode)
         {
-            Terminal t;
-            lock (Terminals) if (!Terminals.TryGetValue(IPAddress.Parse(IPAdd) + ":" + Port, out t)) Terminals[IPAddress.Parse(IPAdd) + ":" + Port] = t = new Terminal();
+            Terminal t = At(IPAddress.Parse(IPAdd), Port);
             Record p = new Record { EnrollNumber = EnrollNumber, VerifyMode = VerifyMode, InOutMode = InOutMode, Time = t.Now };
             List<CZKEMClass> listeners;
             lock (t) { t.Log.Add(p); listeners = t.Listeners.ToList(); }
