@@ -11,8 +11,9 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The reader on a form as a caller gives it one, with scans that the tests draw: stripes
-    /// across, stripes down, or squares, each with its own noise.
+    /// The reader on a form as a caller gives it one, started on an empty folder, with scans that
+    /// the tests then draw, as fingers are put on it: stripes across, stripes down, or squares,
+    /// each with its own noise.
     /// </summary>
     public class ReaderDeviceTests : IDisposable
     {
@@ -53,7 +54,9 @@ namespace Tests
                         int gray = (dark(x, y) ? 30 : 220) + noise.Next(-12, 13);
                         bmp.SetPixel(x, y, Color.FromArgb(gray, gray, gray));
                     }
-                bmp.Save(Path.Combine(scans, string.Format("scan{0:000}.png", scanNo++)));
+                string drawn = Path.GetTempFileName();
+                bmp.Save(drawn, System.Drawing.Imaging.ImageFormat.Png);
+                File.Move(drawn, Path.Combine(scans, string.Format("scan{0:000}.png", scanNo++)));
             }
         }
 
@@ -74,12 +77,12 @@ namespace Tests
         string Enrol(params Func<int, int, bool>[] fingers)
         {
             NewScans();
-            foreach (Func<int, int, bool> f in fingers) Scan(f);
             ReaderDevice reader = new ReaderDevice { picFPImg = pic, lblMessage = lbl, IDENTIFY = false };
             lbl.Tag = null;
             reader.Start();
+            foreach (Func<int, int, bool> f in fingers) Scan(f);
             WaitFor(() => 1.Equals(lbl.Tag));
-            Assert.Equal(64, pic.Image.Width);
+            Assert.Equal(300, pic.Image.Width);
             string template = reader.FPTemplate;
             reader.Disconnect();
             return template;
@@ -102,21 +105,15 @@ namespace Tests
                 new UserFP { UserID = "9", TmpData = Enrol(Down, Down, Down) }
             };
             NewScans();
-            Scan(Down);
             ReaderDevice reader = new ReaderDevice { picFPImg = pic, lblMessage = lbl, IDENTIFY = true };
-            reader.Puses();
             reader.Start();
             reader.InitDB(stored);
-            lbl.Text = "";
-            reader.Resume();
-            WaitFor(() => lbl.Text.StartsWith("User ID"));
-            Assert.Equal(9, lbl.Tag);
-            foreach (Func<int, int, bool> finger in new Func<int, int, bool>[] { Squares, Across })
+            foreach (Func<int, int, bool> finger in new Func<int, int, bool>[] { Down, Squares, Across })
             {
                 lbl.Text = "";
                 Scan(finger);
                 WaitFor(() => lbl.Text.StartsWith("User ID"));
-                Assert.Equal(finger == Across ? (object)7 : null, lbl.Tag);
+                Assert.Equal(finger == Across ? 7 : finger == Down ? (object)9 : null, lbl.Tag);
             }
             reader.Disconnect();
         }

@@ -21,6 +21,7 @@ namespace Tests
 
         public ZKFingerTests()
         {
+            Environment.SetEnvironmentVariable("ZKEM_TERMINALS", "127.0.0.1:4373:1234 127.0.0.1:4374 127.0.0.1:4375 127.0.0.1:4376 127.0.0.1:4377 127.0.0.1:4378");
             Singletone.db = Db.Build("ZKFinger", File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sql", "ZKFinger.sql")));
             helper = new cSQLHelper(Singletone.db);
             helper.executeCommand("delete from FingerPrintMC; delete from Fingers; delete from CustomerT; delete from Attendance");
@@ -61,8 +62,12 @@ namespace Tests
         {
             ZKFinger.DBL.Device term = new ZKFinger.DBL.Device();
             Assert.False(term.Connect(Dev(3, 0, "no port")));
+            Assert.False(term.Connect(Dev(3, 4379, "not named")));
+            Device keyed = Dev(3, 4373, "t");
+            Assert.False(term.Connect(keyed));
             Assert.Null(term.getDateTime());
-            Assert.True(term.Connect(Dev(3, 4373, "t")));
+            keyed.Com_PSWD = 1234;
+            Assert.True(term.Connect(keyed));
             term.axCZKEM1.SetDeviceTime2(1, 2000, 1, 1, 0, 0, 0);
             Assert.Equal(2000, ((DateTime)term.getDateTime()).Year);
             Assert.True(term.setDateTime());
@@ -116,6 +121,9 @@ namespace Tests
             zk.AllowAuto = true;
             CZKEMClass.Punch("127.0.0.1", 4375, "22", 1, 0);
             zk.Disconnect();
+            zk.Connect();
+            CZKEMClass.Punch("127.0.0.1", 4375, "25", 1, 0);
+            zk.Disconnect();
             new ZKFinger.DAL.Device().FSave(Dev(6, 4376, "listened"));
             ZKFinger.DBL.Tools.LoadDevices();
             zkListners listeners = new zkListners();
@@ -126,7 +134,11 @@ namespace Tests
             Assert.StartsWith("Emp : 23", listeners.LastAtt);
             listeners.Disconnect();
             CZKEMClass.Punch("127.0.0.1", 4376, "24", 1, 0);
-            Assert.Equal(new[] { "22|5", "23|0" }, Rows("select EMP_NO, MC_ID from Attendance order by EMP_NO"));
+            listeners.Connect();
+            Assert.Equal(1, listeners.Count);
+            CZKEMClass.Punch("127.0.0.1", 4376, "26", 1, 0);
+            listeners.Disconnect();
+            Assert.Equal(new[] { "22|5", "23|0", "25|5", "26|0" }, Rows("select EMP_NO, MC_ID from Attendance order by EMP_NO"));
         }
 
         [Fact]

@@ -1,6 +1,8 @@
 // Reader stand-in (not the ZK SDK or a reader): zkfp and zkfp2 with the members that ZKFinger
-// calls. Scans are grayscale image files taken in name order from the folder that the setting
-// ZKFP_SCANS names; a template is the mean gray of each cell of a 16 x 16 grid over the scan, and
+// calls. The reader opens whenever the folder that the setting ZKFP_SCANS names exists; its sensor
+// is fixed at 300 x 400 pixels and 500 dpi. Scans are grayscale image files taken in name order as
+// they appear in that folder, each after those already taken, and a scan of another size is drawn
+// to the sensor's size. A template is the mean gray of each cell of a 16 x 16 grid over the scan, and
 // two templates score from 0 to 100 by how alike those cells are.
 using System;
 using System.Collections.Generic;
@@ -22,11 +24,11 @@ namespace libzkfpcsharp
 
     public static class zkfp2
     {
-        const int Grid = 16;
+        const int Grid = 16, Width = 300, Height = 400, Dpi = 500;
         /// <summary>The lowest score that DBIdentify takes as a match.</summary>
         public const int MatchThreshold = 70;
 
-        class Reader { public string Last = ""; public int Width, Height, Dpi; }
+        class Reader { public string Last = ""; }
         static readonly Dictionary<IntPtr, Reader> readers = new Dictionary<IntPtr, Reader>();
         static readonly Dictionary<IntPtr, Dictionary<int, byte[]>> dbs = new Dictionary<IntPtr, Dictionary<int, byte[]>>();
         static int nextHandle = 1;
@@ -42,16 +44,10 @@ namespace libzkfpcsharp
         public static int Terminate() { return zkfp.ZKFP_ERR_OK; }
         public static int GetDeviceCount() { return Directory.Exists(Folder) ? 1 : 0; }
 
-        /// <summary>The reader takes the size and dpi of the first scan in the folder.</summary>
         public static IntPtr OpenDevice(int index)
         {
-            if (index < 0 || index >= GetDeviceCount() || Scans().Length == 0) return IntPtr.Zero;
-            Reader r = new Reader();
-            using (Bitmap bmp = new Bitmap(Scans()[0]))
-            {
-                r.Width = bmp.Width; r.Height = bmp.Height; r.Dpi = (int)bmp.HorizontalResolution;
-            }
-            lock (readers) { readers[new IntPtr(nextHandle)] = r; return new IntPtr(nextHandle++); }
+            if (index < 0 || index >= GetDeviceCount()) return IntPtr.Zero;
+            lock (readers) { readers[new IntPtr(nextHandle)] = new Reader(); return new IntPtr(nextHandle++); }
         }
 
         public static int CloseDevice(IntPtr devHandle)
@@ -64,13 +60,13 @@ namespace libzkfpcsharp
             lock (dbs) { dbs[new IntPtr(nextHandle)] = new Dictionary<int, byte[]>(); return new IntPtr(nextHandle++); }
         }
 
-        /// <summary>Code 1 gives the width, 2 the height, 3 the dpi, as four bytes.</summary>
+        /// <summary>Code 1 gives the sensor's width, 2 its height, 3 its dpi, as four bytes.</summary>
         public static int GetParameters(IntPtr devHandle, int code, byte[] paramValue, ref int size)
         {
             Reader r;
             lock (readers) if (!readers.TryGetValue(devHandle, out r)) return zkfp.ZKFP_ERR_INVALID_HANDLE;
             if (code < 1 || code > 3 || size < 4) return zkfp.ZKFP_ERR_INVALID_PARAM;
-            BitConverter.GetBytes(code == 1 ? r.Width : code == 2 ? r.Height : r.Dpi).CopyTo(paramValue, 0);
+            BitConverter.GetBytes(code == 1 ? Width : code == 2 ? Height : Dpi).CopyTo(paramValue, 0);
             size = 4;
             return zkfp.ZKFP_ERR_OK;
         }
@@ -84,7 +80,8 @@ namespace libzkfpcsharp
 
         /// <summary>
         /// Takes the next scan: its gray pixels go into imgBuffer and its template into template.
-        /// With no scan left there is no finger, and ZKFP_ERR_CAPTURE is returned.
+        /// With no new scan there is no finger, and ZKFP_ERR_CAPTURE is returned; so it is for a
+        /// scan still being written, which is taken on a later call.
         /// </summary>
         public static int AcquireFingerprint(IntPtr devHandle, byte[] imgBuffer, byte[] template, ref int size)
         {
@@ -92,17 +89,28 @@ namespace libzkfpcsharp
             lock (readers) if (!readers.TryGetValue(devHandle, out r)) return zkfp.ZKFP_ERR_INVALID_HANDLE;
             string file = Directory.Exists(Folder) ? Scans().FirstOrDefault(f => string.CompareOrdinal(Path.GetFileName(f), r.Last) > 0) : null;
             if (file == null) return zkfp.ZKFP_ERR_CAPTURE;
+            Bitmap bmp = new Bitmap(Width, Height);
+            try
+            {
+                using (Image scan = Image.FromFile(file))
+                using (Graphics g = Graphics.FromImage(bmp)) g.DrawImage(scan, 0, 0, Width, Height);
+            }
+            catch (Exception e) when (e is OutOfMemoryException || e is ArgumentException || e is IOException)
+            {
+                bmp.Dispose();
+                return zkfp.ZKFP_ERR_CAPTURE;
+            }
             r.Last = Path.GetFileName(file);
             long[] sum = new long[Grid * Grid];
             int[] count = new int[Grid * Grid];
-            using (Bitmap bmp = new Bitmap(file))
-                for (int y = 0; y < r.Height; y++)
-                    for (int x = 0; x < r.Width; x++)
+            using (bmp)
+                for (int y = 0; y < Height; y++)
+                    for (int x = 0; x < Width; x++)
                     {
-                        Color c = x < bmp.Width && y < bmp.Height ? bmp.GetPixel(x, y) : Color.White;
+                        Color c = bmp.GetPixel(x, y);
                         byte gray = (byte)((c.R + c.G + c.B) / 3);
-                        if (y * r.Width + x < imgBuffer.Length) imgBuffer[y * r.Width + x] = gray;
-                        int cell = y * Grid / r.Height * Grid + x * Grid / r.Width;
+                        if (y * Width + x < imgBuffer.Length) imgBuffer[y * Width + x] = gray;
+                        int cell = y * Grid / Height * Grid + x * Grid / Width;
                         sum[cell] += gray;
                         count[cell]++;
                     }

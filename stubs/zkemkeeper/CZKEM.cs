@@ -1,7 +1,10 @@
 // Terminal stand-in (not the ZK SDK or a terminal): CZKEM and CZKEMClass with the members that
-// ZKFinger calls. Terminals live in memory, one per IP address and port, shared by every
-// CZKEMClass of the process: users, finger templates, the punch log and a clock. Punch stands for
-// a finger on a terminal.
+// ZKFinger calls. Only the terminals that the setting ZKEM_TERMINALS names answer: entries
+// separated by spaces or commas, each IP:port or IP:port:commkey (the key is 0 when left out).
+// Connect_Net refuses another address and port, and a comm password other than the terminal's.
+// Terminals live in memory, one per IP address and port, shared by every CZKEMClass of the
+// process: users, finger templates, the punch log and a clock. Punch stands for a finger on a
+// terminal.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -34,7 +37,7 @@ namespace zkemkeeper
     public class CZKEMClass : CZKEM
     {
         /// <summary>Error codes given by GetLastError.</summary>
-        public const int ERR_NONE = 0, ERR_NO_DATA = 0, ERR_NOT_CONNECTED = -1, ERR_REFUSED = -7;
+        public const int ERR_NONE = 0, ERR_NO_DATA = 0, ERR_NOT_CONNECTED = -1, ERR_REFUSED = -7, ERR_COMM_KEY = -8;
 
         class User { public string Name, Password, Card; public int Privilege; public bool Enabled; }
         class Record { public string EnrollNumber; public int VerifyMode, InOutMode; public DateTime Time; }
@@ -50,7 +53,7 @@ namespace zkemkeeper
 
         static readonly Dictionary<string, Terminal> Terminals = new Dictionary<string, Terminal>();
         Terminal term;
-        int lastError;
+        int lastError, commKey;
         string cardNumber = "";
         Queue<Record> logBuffer = new Queue<Record>();
         Queue<KeyValuePair<string, User>> userBuffer = new Queue<KeyValuePair<string, User>>();
@@ -76,18 +79,37 @@ namespace zkemkeeper
             return term != null && result;
         }
 
-        public bool SetCommPassword(int CommKey) { return true; }
+        public bool SetCommPassword(int CommKey) { commKey = CommKey; return true; }
+
+        /// <summary>The comm key of each terminal that ZKEM_TERMINALS names, by IP:port.</summary>
+        static Dictionary<string, int> Named()
+        {
+            Dictionary<string, int> named = new Dictionary<string, int>();
+            foreach (string entry in (Environment.GetEnvironmentVariable("ZKEM_TERMINALS") ?? "").Split(new[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                string[] parts = entry.Split(':');
+                IPAddress ip;
+                int port, key = 0;
+                if (parts.Length >= 2 && IPAddress.TryParse(parts[0], out ip) && int.TryParse(parts[1], out port) && (parts.Length == 2 || int.TryParse(parts[2], out key)))
+                    named[ip + ":" + port] = key;
+            }
+            return named;
+        }
 
         public bool Connect_Net(string IPAdd, int Port)
         {
             IPAddress ip;
-            if (!IPAddress.TryParse(IPAdd ?? "", out ip) || Port < 1 || Port > 65535)
-            {
+            int key;
+            if (!IPAddress.TryParse(IPAdd ?? "", out ip) || !Named().TryGetValue(ip + ":" + Port, out key))
                 lastError = ERR_REFUSED;
-                return false;
+            else if (key != commKey)
+                lastError = ERR_COMM_KEY;
+            else
+            {
+                term = At(ip, Port);
+                return Ok();
             }
-            term = At(ip, Port);
-            return Ok();
+            return false;
         }
 
         public void Disconnect()

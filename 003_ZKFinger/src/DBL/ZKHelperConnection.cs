@@ -4,7 +4,8 @@ namespace ZKFinger.DBL
     {
         /// <summary>
         /// Connects to the terminal at IP_Address and PORT with PASSWORD, as Device.Connect does,
-        /// and hands the terminal's punches and disconnection to this helper's handlers.
+        /// and hands the terminal's punches and disconnection to this helper's handlers, once however
+        /// often it connects.
         /// </summary>
         public void Connect()
         {
@@ -13,7 +14,9 @@ namespace ZKFinger.DBL
             if (ConnectionStatus)
             {
                 zkObj.RegEvent(dwMachineNumber, 65535);
+                zkObj.OnAttTransactionEx -= AxCZKEM1_OnAttTransactionEx;
                 zkObj.OnAttTransactionEx += AxCZKEM1_OnAttTransactionEx;
+                zkObj.OnDisConnected -= ZkObj_OnDisConnected;
                 zkObj.OnDisConnected += ZkObj_OnDisConnected;
             }
         }

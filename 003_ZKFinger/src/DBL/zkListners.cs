@@ -6,7 +6,7 @@ using ZKFinger.DAL;
 namespace ZKFinger.DBL
 {
     /// <summary>
-    /// Disconnect closes every connection in zkList.
+    /// Disconnect closes every connection in zkList and empties it.
     /// </summary>
     public class zkListners
     {
@@ -40,6 +40,7 @@ namespace ZKFinger.DBL
         {
             foreach (CZKEMClass ele in zkList)
                 ele.Disconnect();
+            zkList.Clear();
         }
 
         /// <summary>
