@@ -89,21 +89,20 @@ namespace libzkfpcsharp
             lock (readers) if (!readers.TryGetValue(devHandle, out r)) return zkfp.ZKFP_ERR_INVALID_HANDLE;
             string file = Directory.Exists(Folder) ? Scans().FirstOrDefault(f => string.CompareOrdinal(Path.GetFileName(f), r.Last) > 0) : null;
             if (file == null) return zkfp.ZKFP_ERR_CAPTURE;
-            Bitmap bmp = new Bitmap(Width, Height);
-            try
-            {
-                using (Image scan = Image.FromFile(file))
-                using (Graphics g = Graphics.FromImage(bmp)) g.DrawImage(scan, 0, 0, Width, Height);
-            }
-            catch (Exception e) when (e is OutOfMemoryException || e is ArgumentException || e is IOException)
-            {
-                bmp.Dispose();
-                return zkfp.ZKFP_ERR_CAPTURE;
-            }
-            r.Last = Path.GetFileName(file);
             long[] sum = new long[Grid * Grid];
             int[] count = new int[Grid * Grid];
-            using (bmp)
+            using (Bitmap bmp = new Bitmap(Width, Height))
+            {
+                try
+                {
+                    using (Image scan = Image.FromFile(file))
+                    using (Graphics g = Graphics.FromImage(bmp)) g.DrawImage(scan, 0, 0, Width, Height);
+                }
+                catch (Exception e) when (e is OutOfMemoryException || e is ArgumentException || e is IOException)
+                {
+                    return zkfp.ZKFP_ERR_CAPTURE;
+                }
+                r.Last = Path.GetFileName(file);
                 for (int y = 0; y < Height; y++)
                     for (int x = 0; x < Width; x++)
                     {
@@ -114,7 +113,8 @@ namespace libzkfpcsharp
                         sum[cell] += gray;
                         count[cell]++;
                     }
-            for (int i = 0; i < sum.Length; i++) template[i] = (byte)(count[i] == 0 ? 255 : sum[i] / count[i]);
+            }
+            for (int i = 0; i < sum.Length; i++) template[i] = (byte)(sum[i] / count[i]);
             size = sum.Length;
             return zkfp.ZKFP_ERR_OK;
         }

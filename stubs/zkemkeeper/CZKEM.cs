@@ -61,12 +61,14 @@ namespace zkemkeeper
         public event AttTransactionExHandler OnAttTransactionEx;
         public event DisConnectedHandler OnDisConnected;
 
+        static string Key(IPAddress ip, int port) { return ip + ":" + port; }
+
         /// <summary>The terminal at ip and port, made on first use.</summary>
         static Terminal At(IPAddress ip, int port)
         {
             Terminal t;
             lock (Terminals)
-                if (!Terminals.TryGetValue(ip + ":" + port, out t)) Terminals[ip + ":" + port] = t = new Terminal();
+                if (!Terminals.TryGetValue(Key(ip, port), out t)) Terminals[Key(ip, port)] = t = new Terminal();
             return t;
         }
 
@@ -91,7 +93,7 @@ namespace zkemkeeper
                 IPAddress ip;
                 int port, key = 0;
                 if (parts.Length >= 2 && IPAddress.TryParse(parts[0], out ip) && int.TryParse(parts[1], out port) && (parts.Length == 2 || int.TryParse(parts[2], out key)))
-                    named[ip + ":" + port] = key;
+                    named[Key(ip, port)] = key;
             }
             return named;
         }
@@ -100,7 +102,7 @@ namespace zkemkeeper
         {
             IPAddress ip;
             int key;
-            if (!IPAddress.TryParse(IPAdd ?? "", out ip) || !Named().TryGetValue(ip + ":" + Port, out key))
+            if (!IPAddress.TryParse(IPAdd ?? "", out ip) || !Named().TryGetValue(Key(ip, Port), out key))
                 lastError = ERR_REFUSED;
             else if (key != commKey)
                 lastError = ERR_COMM_KEY;
