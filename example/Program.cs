@@ -19,6 +19,11 @@ namespace Example
         {
             DBCreator.DBL.Tools settings = new DBCreator.DBL.Tools { AppPath = Application.StartupPath, AppNo = 1 };
             settings.DataBaseSettings();
+            if (settings.db == null)
+            {
+                Console.WriteLine("No database settings were saved.");
+                return;
+            }
             Operations op = new Operations { db = settings.db };
             if (!op.Connect())
             {

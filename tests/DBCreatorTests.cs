@@ -39,6 +39,10 @@ namespace Tests
         {
             string file = Path.Combine(Application.StartupPath, "DataBase.xm");
             File.Delete(file);
+            Tools tools = new Tools { AppPath = Application.StartupPath, AppNo = 3 };
+            Db.Answer<frmOptions>(frm => Db.Find<Button>(frm, "btnCancel").PerformClick());
+            tools.DataBaseSettings();
+            Assert.Null(tools.db);
             Db.Answer<frmOptions>(frm =>
             {
                 Db.Find<TextBox>(frm, "txtServer").Text = "127.0.0.1,14330";
@@ -47,7 +51,6 @@ namespace Tests
                 Db.Find<TextBox>(frm, "txtPassword").Text = "sa";
                 Db.Find<Button>(frm, "btnSave").PerformClick();
             });
-            Tools tools = new Tools { AppPath = Application.StartupPath, AppNo = 3 };
             tools.DataBaseSettings();
             File.Delete(file);
             Assert.Equal("Asked", tools.db.databaseName);

@@ -12,6 +12,11 @@ namespace DBCreator.DAL
     {
         private Server myServer;
         public IDataBase.IDataBase db { get; set; }
+        /// <summary>
+        /// The text of the last exception that Connect, executeSql, executeCommand or Create_DB
+        /// answered with false.
+        /// </summary>
+        public string LastError { get; set; }
         public bool Connect()
         {
             // Connect must run before ListDB, Create_DB or executeCommand, because they all use
@@ -28,14 +33,13 @@ namespace DBCreator.DAL
             }
             try
             {
-                // Any connection failure is swallowed, so callers only get false and the error
-                // text is lost.
+                // Any connection failure gives false, and its text is kept in LastError.
                 myServer.ConnectionContext.Connect();
                 ret = true;
             }
             catch (Exception ex)
             {
-                string str = ex.ToString();
+                LastError = ex.ToString();
                 ret = false;
             }
             return ret;
@@ -59,7 +63,7 @@ namespace DBCreator.DAL
             }
             catch (SqlServerManagementException ex)
             {
-                string exstr = ex.ToString();
+                LastError = ex.ToString();
             }
             return ret;
         }
@@ -78,7 +82,7 @@ namespace DBCreator.DAL
             catch (SqlServerManagementException ex)
             {
                 ret = false;
-                string exstr = ex.ToString();
+                LastError = ex.ToString();
             }
             return ret;
         }
@@ -113,7 +117,7 @@ namespace DBCreator.DAL
             }
             catch (Exception ex)
             {
-                string str = ex.ToString();
+                LastError = ex.ToString();
             }
             return ret;
         }

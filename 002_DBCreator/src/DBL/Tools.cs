@@ -39,8 +39,8 @@ namespace DBCreator.DBL
         public IDataBase.IDataBase db;
          /// <summary>
          /// When no settings file holds an entry for AppNo, the options dialog runs and the files are
-         /// read again. If the user still saves nothing, my[0] throws. Only the first entry found is
-         /// used.
+         /// read again. If the user still saves nothing, db is left null. Only the first entry found
+         /// is used.
          /// </summary>
          public void DataBaseSettings()
         {
@@ -52,7 +52,7 @@ namespace DBCreator.DBL
                 DBCreator.GUI.frmOptions frm = new GUI.frmOptions();
                 frm.ShowDialog();
                 my = ReadJointFile();
-                db = my[0];
+                db = my.Count > 0 ? my[0] : null;
             }
             else
             {
