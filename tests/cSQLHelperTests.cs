@@ -117,6 +117,9 @@ GO";
             helper.executeProcedureAsync("AddItem", Item("b", 2));
             for (int i = 0; i < 50 && (int)helper.executeScalar("select count(*) from Items") < 2; i++) Thread.Sleep(100);
             Assert.Equal(2, helper.executeScalar("select count(*) from Items where itemcode in ('a', 'b')"));
+            helper.executeProcedureAsync("NoSuchProc", Item("c", 3));
+            for (int i = 0; i < 50 && helper.LastError == null; i++) Thread.Sleep(100);
+            Assert.Contains("NoSuchProc", helper.LastError);
         }
 
         [Fact]

@@ -389,29 +389,33 @@ namespace DALHelper
                 cmd.Parameters.Add(pr);
 
             // There is no catch here: a SqlException, or a missing "Result", "ErrorMessage" or
-            // OutPutField column, reaches the caller and skips closeConnection.
-            using (SqlDataReader reader = cmd.ExecuteReader())
+            // OutPutField column, reaches the caller after finally has closed the connection.
+            try
             {
-                if (reader.Read())
+                using (SqlDataReader reader = cmd.ExecuteReader())
                 {
-                    // The procedure must return a first row with a "Result" column; 1 means
-                    // success and anything else means failure.
-                    int Result = Convert.ToInt32(reader["Result"]);
-                    if (Result == 1)
+                    if (reader.Read())
                     {
-                        // The output field is converted to Int32, so a value that is not numeric,
-                        // or that is NULL, throws.
-                        OutPutValue = Convert.ToInt32(reader[OutPutField]);
-                        res = true;
-                    }
-                    else
-                    {
-                        var err = reader["ErrorMessage"].ToString();
-                        res = false;
+                        // The procedure must return a first row with a "Result" column; 1 means
+                        // success and anything else means failure.
+                        int Result = Convert.ToInt32(reader["Result"]);
+                        if (Result == 1)
+                        {
+                            // The output field is converted to Int32, so a value that is not
+                            // numeric, or that is NULL, throws.
+                            OutPutValue = Convert.ToInt32(reader[OutPutField]);
+                            res = true;
+                        }
+                        else
+                        {
+                            LastError = reader["ErrorMessage"].ToString();
+                            res = false;
+                        }
                     }
                 }
-                // Closing the connection here, while the reader is still open, is allowed;
-                // disposing the reader afterwards then has nothing left to close.
+            }
+            finally
+            {
                 closeConnection();
             }
             return res;
@@ -503,17 +507,29 @@ namespace DALHelper
 
             try
             {
-                // The call returns without waiting, and the connection is closed in finally right
-                // away, so the command may be cut off before it finishes; completion is never
-                // observed.
-                cmd.BeginExecuteNonQuery();
+                // The call returns without waiting. The command keeps the connection, which is
+                // closed when the procedure ends, and a failure then is kept in LastError; the
+                // helper lets go of it, so its next call opens a connection of its own.
+                cmd.BeginExecuteNonQuery(ar =>
+                {
+                    try
+                    {
+                        cmd.EndExecuteNonQuery(ar);
+                    }
+                    catch (SqlException sensql)
+                    {
+                        LastError = sensql.ToString();
+                    }
+                    finally
+                    {
+                        cmd.Connection.Dispose();
+                    }
+                }, null);
+                con = null;
             }
             catch (SqlException sensql)
             {
                 LastError = sensql.ToString();
-            }
-            finally
-            {
                 closeConnection();
             }
 
@@ -634,8 +650,8 @@ namespace DALHelper
                 cmd.Parameters.Add(pr);
 
             // PRVAL is never added to the command, so it must already appear in prs to receive a
-            // value; nothing runs at all unless the last entry of prs is ReturnValue, and null is
-            // returned then.
+            // value. Unless the last entry of prs is ReturnValue nothing runs at all: the
+            // connection is closed and null is returned.
             if (prs.Count > 0 && prs[prs.Count - 1].Direction == ParameterDirection.ReturnValue)
             {
                 try
@@ -653,6 +669,8 @@ namespace DALHelper
                     closeConnection();
                 }
             }
+            else
+                closeConnection();
             return res;
         }
 
