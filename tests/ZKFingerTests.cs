@@ -155,7 +155,9 @@ namespace Tests
                 Db.Find<Button>(frm, "btnOK").PerformClick();
             });
             UserFP fp = new UserFP { UserID = "9", FP_INX = 2, Flag = 1, TmpData = "AQID" };
-            Assert.True(new UsersManagment().CreateUser(User("9"), new List<UserFP> { fp }));
+            Users noCard = User("9");
+            noCard.Card_NO = null;
+            Assert.True(new UsersManagment().CreateUser(noCard, new List<UserFP> { fp }));
             ZKHelper picked = new ZKHelper { IP_Address = "127.0.0.1", PORT = 4377 };
             picked.Connect();
             Assert.Equal("AQID", Assert.Single(picked.getUserFP("9")).TmpData);

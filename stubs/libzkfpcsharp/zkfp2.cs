@@ -60,6 +60,11 @@ namespace libzkfpcsharp
             lock (dbs) { dbs[new IntPtr(nextHandle)] = new Dictionary<int, byte[]>(); return new IntPtr(nextHandle++); }
         }
 
+        public static int DBFree(IntPtr dbHandle)
+        {
+            lock (dbs) return dbs.Remove(dbHandle) ? zkfp.ZKFP_ERR_OK : zkfp.ZKFP_ERR_INVALID_HANDLE;
+        }
+
         /// <summary>Code 1 gives the sensor's width, 2 its height, 3 its dpi, as four bytes.</summary>
         public static int GetParameters(IntPtr devHandle, int code, byte[] paramValue, ref int size)
         {

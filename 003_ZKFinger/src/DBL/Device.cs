@@ -96,14 +96,14 @@ namespace ZKFinger.DBL
         {
             int idwErrorCode = 0;
 
-            // Each part reads DateTime.Now separately, so a second or day boundary between reads
-            // can mix values.
-            int year = System.DateTime.Now.Year;
-            int month = System.DateTime.Now.Month;
-            int day = System.DateTime.Now.Day;
-            int hour = System.DateTime.Now.Hour;
-            int minute = System.DateTime.Now.Minute;
-            int second = System.DateTime.Now.Second;
+            // The clock is read once, so every part is of the same moment.
+            System.DateTime now = System.DateTime.Now;
+            int year = now.Year;
+            int month = now.Month;
+            int day = now.Day;
+            int hour = now.Hour;
+            int minute = now.Minute;
+            int second = now.Second;
             Boolean dtReturn = false;
             if (this.axCZKEM1.SetDeviceTime2(1, year, month, day, hour, minute, second))
             {

@@ -11,9 +11,11 @@ namespace ZKFinger.DBL
         /// </summary>
         public Boolean PingDevice(String Address)
         {
-            Ping ping = new Ping();
-            PingReply pr = ping.Send(Address.Trim());
-            if (pr.Status == IPStatus.Success) return true;
+            using (Ping ping = new Ping())
+            {
+                PingReply pr = ping.Send(Address.Trim());
+                if (pr.Status == IPStatus.Success) return true;
+            }
             return false;
         }
     }

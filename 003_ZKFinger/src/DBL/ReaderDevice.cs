@@ -25,7 +25,8 @@ namespace ZKFinger.DBL
         private int mfpDpi = 0;
         private byte[] FPBuffer;
         /// <summary>
-        /// AcquireFingerprint writes the captured template length back into cbCapTmp by ref.
+        /// AcquireFingerprint writes the captured template length back into cbCapTmp by ref, so it
+        /// is reset to the buffer's length before each acquire.
         /// </summary>
         byte[] CapTmp = new byte[2048];
         int cbCapTmp = 2048;
@@ -122,6 +123,7 @@ namespace ZKFinger.DBL
             while (!isalive)
             {
 
+                cbCapTmp = CapTmp.Length;
                 int ret = zkfp2.AcquireFingerprint(DevHandler, FPBuffer, CapTmp, ref cbCapTmp);
                 if (ret == zkfp.ZKFP_ERR_OK)
                 {
@@ -156,6 +158,7 @@ namespace ZKFinger.DBL
                          finger[COUNTER] = zkfp2.BlobToBase64(CapTmp, cbCapTmp);
                          BitmapFormat.GetBitmap(FPBuffer, mfpWidth, mfpHeight, ref Image);
                          Bitmap bmp = new Bitmap(Image);
+                         if (picFPImg.Image != null) picFPImg.Image.Dispose();
                          picFPImg.Image = bmp;
                          lblMessage.Text = tmpMsg;
                          if (Templst.Count == 3)
@@ -184,6 +187,7 @@ namespace ZKFinger.DBL
             {
                 if (CanCapture)
                 {
+                    cbCapTmp = CapTmp.Length;
                     int ret = zkfp2.AcquireFingerprint(DevHandler, FPBuffer, CapTmp, ref cbCapTmp);
                     if (ret == zkfp.ZKFP_ERR_OK)
                     {
@@ -214,6 +218,7 @@ namespace ZKFinger.DBL
                              finger[COUNTER] = zkfp2.BlobToBase64(CapTmp, cbCapTmp);
                              BitmapFormat.GetBitmap(FPBuffer, mfpWidth, mfpHeight, ref Image);
                              Bitmap bmp = new Bitmap(Image);
+                             if (picFPImg.Image != null) picFPImg.Image.Dispose();
                              picFPImg.Image = bmp;
                              lblMessage.Text = tmpMsg;
                          })
@@ -233,13 +238,15 @@ namespace ZKFinger.DBL
 
         /// <summary>
         /// Waits 300 ms, longer than the loops' 200 ms pause, so the loop can see the stop flag
-        /// before the device is closed. Kept scans are then cleared.
+        /// before the device is closed. The template cache made in Start is freed, and kept scans
+        /// are then cleared.
         /// </summary>
         public void Disconnect()
         {
             isalive = true;
             Thread.Sleep(300);
             zkfp2.CloseDevice(DevHandler);
+            zkfp2.DBFree(DbHandler);
             zkfp2.Terminate();
             FClear();
         }

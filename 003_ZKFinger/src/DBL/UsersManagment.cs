@@ -42,6 +42,7 @@ namespace ZKFinger.DBL
                     }
                 }
             }
+            frm.Dispose();
 
             return Results;
         }

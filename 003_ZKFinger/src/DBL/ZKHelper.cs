@@ -128,16 +128,15 @@ namespace ZKFinger.DBL
         }
 
         /// <summary>
-        /// The card number is set before SSR_SetUserInfo so it is stored with this user. A null
-        /// Card_NO throws at Trim.
+        /// The card number is set before SSR_SetUserInfo so it is stored with this user.
         /// </summary>
         public bool CreateUser(Users usr)
         {
             bool Results = false;
             if (ConnectionStatus)
             {
-                // A blank card number skips SetStrCardNumber.
-                if (usr.Card_NO.Trim() != "" && usr.Card_NO != "")
+                // A blank or null card number skips SetStrCardNumber.
+                if (usr.Card_NO != null && usr.Card_NO.Trim() != "")
                     zkObj.SetStrCardNumber(usr.Card_NO);
 
                 if (zkObj.SSR_SetUserInfo(dwMachineNumber, usr.UserID.Trim(), usr.Name.Trim(), usr.Password.Trim(), usr.Privilege, usr.Enable))
@@ -236,12 +235,14 @@ namespace ZKFinger.DBL
         public bool setDateTime()
         {
             int idwErrorCode = 0;
-            int idwYear = DateTime.Now.Year;
-            int idwMonth = DateTime.Now.Month;
-            int idwDay = DateTime.Now.Day;
-            int idwHour = DateTime.Now.Hour;
-            int idwMinute = DateTime.Now.Minute;
-            int idwSecond = DateTime.Now.Second;
+            // The clock is read once, so every part is of the same moment.
+            DateTime now = DateTime.Now;
+            int idwYear = now.Year;
+            int idwMonth = now.Month;
+            int idwDay = now.Day;
+            int idwHour = now.Hour;
+            int idwMinute = now.Minute;
+            int idwSecond = now.Second;
             bool ret=false;
             if (zkObj.SetDeviceTime2(1, idwYear, idwMonth, idwDay, idwHour, idwMinute, idwSecond))
             {
