@@ -10,7 +10,7 @@ namespace ZKFinger.DAL
 {
     public class Device
     {
-        cSQLHelper helpe = new cSQLHelper(ZKFinger.DBL.Singletone.db);
+        cSQLHelper helper = new cSQLHelper(ZKFinger.DBL.Singletone.db);
         /// <summary>
         /// int.Parse throws on an empty or non-numeric ID, FP_No or Com_PSWD. FP_Port stays a
         /// string and is parsed where a connection is made. FP_IP and FP_Note are trimmed.
@@ -19,7 +19,7 @@ namespace ZKFinger.DAL
         {
             
             List<ZKFinger.Entity.Device> lst = new List<ZKFinger.Entity.Device>();
-            DataTable dt = helpe.executeQuery("select * from FingerPrintMC");
+            DataTable dt = helper.executeQuery("select * from FingerPrintMC");
             for (int i = 0; i < dt.Rows.Count; i++)
             {
                 ZKFinger.Entity.Device dev = new ZKFinger.Entity.Device();
@@ -46,7 +46,7 @@ namespace ZKFinger.DAL
             lstpar.Add(new SqlParameter("@FP_No", dev.FP_No));
             lstpar.Add(new SqlParameter("@Com_PSWD", dev.Com_PSWD));
             lstpar.Add(new SqlParameter("@FP_Note", dev.FP_Note));
-            return helpe.executeProcedure("PFingerPrintMC", lstpar);
+            return helper.executeProcedure("PFingerPrintMC", lstpar);
         }
 
         /// <summary>
@@ -54,7 +54,7 @@ namespace ZKFinger.DAL
         /// </summary>
         public int FDelete(ZKFinger.Entity.Device dev)
         {
-            return helpe.executeCommand(string.Format("delete from FingerPrintMC where ID = {0}", dev.ID));
+            return helper.executeCommand(string.Format("delete from FingerPrintMC where ID = {0}", dev.ID));
         }
     }
 }

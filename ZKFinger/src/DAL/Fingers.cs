@@ -10,7 +10,7 @@ namespace ZKFinger.DAL
 {
     public class Fingers
     {
-        cSQLHelper helpe = new cSQLHelper(ZKFinger.DBL.Singletone.db);
+        cSQLHelper helper = new cSQLHelper(ZKFinger.DBL.Singletone.db);
         /// <summary>
         /// Stores one finger template through PFingers.
         /// </summary>
@@ -22,7 +22,7 @@ namespace ZKFinger.DAL
             lstpar.Add(new SqlParameter("@Flag", fp.Flag));
             lstpar.Add(new SqlParameter("@TmpData", fp.TmpData));
             lstpar.Add(new SqlParameter("@TmpLength", fp.TmpLength));
-            return helpe.executeProcedure("PFingers", lstpar);
+            return helper.executeProcedure("PFingers", lstpar);
         }
 
         /// <summary>
@@ -31,7 +31,7 @@ namespace ZKFinger.DAL
         /// </summary>
         public List<UserFP> getFinger(string UserID)
         { 
-            DataTable dt = helpe.executeQuery("select * from Fingers where UserID = '" + (UserID ?? "").Replace("'", "''") + "'");
+            DataTable dt = helper.executeQuery("select * from Fingers where UserID = '" + (UserID ?? "").Replace("'", "''") + "'");
             List<UserFP> Fngr = new List<UserFP>();
             foreach (DataRow row in dt.Rows)
             {
@@ -51,7 +51,7 @@ namespace ZKFinger.DAL
         /// </summary>
         public List<UserFP> ListFinger()
         {
-            DataTable dt = helpe.executeQuery("select * from Fingers");
+            DataTable dt = helper.executeQuery("select * from Fingers");
             List<UserFP> Fngr = new List<UserFP>();
             foreach (DataRow row in dt.Rows)
             {
@@ -73,7 +73,7 @@ namespace ZKFinger.DAL
         /// </summary>
         public List<UserFP> ListMembersFinger()
         {
-            DataTable dt = helpe.executeQuery("select Customer_ID as ID,FingerPrint as TemData  from CustomerT where FingerPrint != ''");
+            DataTable dt = helper.executeQuery("select Customer_ID as ID,FingerPrint as TemData  from CustomerT where FingerPrint != ''");
 
             List<UserFP> Fngr = new List<UserFP>();
             foreach (DataRow row in dt.Rows)
