@@ -150,11 +150,6 @@ namespace libzkfpcsharp
             return zkfp.ZKFP_ERR_OK;
         }
 
-        public static int DBCount(IntPtr dbHandle)
-        {
-            lock (dbs) return dbs.ContainsKey(dbHandle) ? dbs[dbHandle].Count : 0;
-        }
-
         /// <summary>The stored id whose template scores best, if that score reaches MatchThreshold.</summary>
         public static int DBIdentify(IntPtr dbHandle, byte[] temp, ref int fid, ref int score)
         {

@@ -11,9 +11,9 @@ namespace ZKFinger.DBL
 {
     /// <summary>
     /// Wraps one USB reader through libzkfpcsharp. IDENTIFY picks the background loop: enrollment
-    /// (captrure) or identification (captrure2). Set picFPImg and lblMessage before Start.
-    /// lblMessage.Tag passes the result to the form: 1 when enrollment is done, a user ID on a
-    /// match, null for no match.
+    /// (captureEnrollment) or identification (captureIdentification). Set picFPImg and lblMessage
+    /// before Start. lblMessage.Tag passes the result to the form: 1 when enrollment is done, a user
+    /// ID on a match, null for no match.
     /// </summary>
     public class ReaderDevice
     {
@@ -34,7 +34,7 @@ namespace ZKFinger.DBL
         /// <summary>
         /// Stop flag. Both capture loops run while this is false, and Disconnect sets it to true.
         /// </summary>
-        bool isalive = false;
+        bool isStopped = false;
         string tmpMsg = "";
         /// <summary>
         /// Only the identification loop checks this. Puses and Resume toggle it.
@@ -73,8 +73,7 @@ namespace ZKFinger.DBL
             {
                 DbHandler = zkfp2.DBInit();
                 lblMessage.Text = "متصل بالقار يء";
-                int ret;
-                ret = zkfp2.GetDeviceCount();
+                zkfp2.GetDeviceCount();
                 DevHandler = zkfp2.OpenDevice(0);
                 int size = 4;
                 byte[] value = new byte[4];
@@ -95,17 +94,17 @@ namespace ZKFinger.DBL
                 zkfp2.GetParameters(DevHandler, 3, value, ref size);
                 zkfp2.ByteArray2Int(value, ref dbi);
 
-                Thread blabla;
+                Thread captureThread;
                 if (!IDENTIFY)
-                    blabla = new Thread(captrure);
+                    captureThread = new Thread(captureEnrollment);
                 else
-                    blabla = new Thread(captrure2);
+                    captureThread = new Thread(captureIdentification);
 
                 // A background thread does not keep the process alive after the forms close.
-                blabla.IsBackground = true;
+                captureThread.IsBackground = true;
                 // Cleared so a reader started again after Disconnect runs its loop again.
-                isalive = false;
-                blabla.Start();
+                isStopped = false;
+                captureThread.Start();
 
 
             }
@@ -118,9 +117,9 @@ namespace ZKFinger.DBL
         /// scores above 70 against the last kept scan. When three are kept, CreateTemplate merges
         /// them.
         /// </summary>
-        private void captrure()
+        private void captureEnrollment()
         {
-            while (!isalive)
+            while (!isStopped)
             {
 
                 cbCapTmp = CapTmp.Length;
@@ -181,9 +180,9 @@ namespace ZKFinger.DBL
         /// Identification loop against the templates loaded by InitDB. Passes are skipped while
         /// paused. The local Score hides the Score property, which this loop leaves unchanged.
         /// </summary>
-        private void captrure2()
+        private void captureIdentification()
         {
-            while (!isalive)
+            while (!isStopped)
             {
                 if (CanCapture)
                 {
@@ -243,7 +242,7 @@ namespace ZKFinger.DBL
         /// </summary>
         public void Disconnect()
         {
-            isalive = true;
+            isStopped = true;
             Thread.Sleep(300);
             zkfp2.CloseDevice(DevHandler);
             zkfp2.DBFree(DbHandler);
@@ -283,16 +282,13 @@ namespace ZKFinger.DBL
         /// </summary>
         public void InitDB( List<UserFP> lst)
         {
-            int fresult = 0;
             foreach (UserFP fp in lst)
             {
                 byte[] bytes = System.Convert.FromBase64String(fp.TmpData.Trim());
 
                 if (bytes != null)
-                    fresult = zkfp2.DBAdd(DbHandler, int.Parse(fp.UserID), bytes);
+                    zkfp2.DBAdd(DbHandler, int.Parse(fp.UserID), bytes);
             }
-            int count = zkfp2.DBCount(DbHandler);
-            string message = count.ToString();
         }
 
 
