@@ -40,16 +40,15 @@ namespace ZKFinger.DBL
             int idwErrorCode = 0;
             // The comm password must be set before Connect_Net, or a terminal with a password
             // refuses the link.
-            bool blCominKey = this.axCZKEM1.SetCommPassword(dev.Com_PSWD);
+            this.axCZKEM1.SetCommPassword(dev.Com_PSWD);
             // Int32.Parse throws on a null or non-numeric FP_Port instead of returning false.
             bool blIP = this.axCZKEM1.Connect_Net(dev.FP_IP, Int32.Parse(dev.FP_Port));
 
             if (blIP == true )
             {
                 blRet = true;
-                int idwmachineNumber = 1;
                 // 65535 sets every event bit, registering for all real-time events.
-                this.axCZKEM1.RegEvent(idwmachineNumber, 65535);
+                this.axCZKEM1.RegEvent(iMachineNumber, 65535);
             }
             else
             {
@@ -79,7 +78,7 @@ namespace ZKFinger.DBL
             int idwSecond = 0;
             object dtReturn;
 
-            if (this.axCZKEM1.GetDeviceTime(1, ref idwYear, ref idwMonth, ref idwDay, ref idwHour, ref idwMinute, ref idwSecond))
+            if (this.axCZKEM1.GetDeviceTime(iMachineNumber, ref idwYear, ref idwMonth, ref idwDay, ref idwHour, ref idwMinute, ref idwSecond))
             {
                 // An out-of-range part from the device makes the DateTime constructor throw.
                 dtReturn = new DateTime(idwYear, idwMonth, idwDay, idwHour, idwMinute, idwSecond);
@@ -105,10 +104,10 @@ namespace ZKFinger.DBL
             int minute = now.Minute;
             int second = now.Second;
             Boolean dtReturn = false;
-            if (this.axCZKEM1.SetDeviceTime2(1, year, month, day, hour, minute, second))
+            if (this.axCZKEM1.SetDeviceTime2(iMachineNumber, year, month, day, hour, minute, second))
             {
                 // RefreshData makes the device apply the new time.
-                this.axCZKEM1.RefreshData(1);
+                this.axCZKEM1.RefreshData(iMachineNumber);
                 dtReturn = true;
             }
             else
@@ -129,7 +128,7 @@ namespace ZKFinger.DBL
 
             // The device is disabled while reading status so punches do not change the count
             // mid-read, then re-enabled.
-            bool blRet1 = this.axCZKEM1.EnableDevice(iMachineNumber, false);
+            this.axCZKEM1.EnableDevice(iMachineNumber, false);
            //获取考勤记录数
            if (this.axCZKEM1.GetDeviceStatus(iMachineNumber, 6, ref idwValue)){
                 idRetDoorCount = idwValue;
@@ -169,8 +168,6 @@ namespace ZKFinger.DBL
             string dwEnrollNumber1 = "";      //用户编号
             int dwVerifyMode = 0;
             int dwInOutMode = 0;          //状态
-            int dwTMachineNumber = 0;     //机器编号
-            int idwEMachineNumber = 0;     //记录标识 
             int dwYear = 0;
             int dwMonth = 0;
             int dwDay = 0;
@@ -178,9 +175,7 @@ namespace ZKFinger.DBL
             int dwMinute = 0;
             int dwSecond = 0;
             int dwWorkCode = 0;     //工作代码
-            int dwSEnrollNumber = 0; //保存记录的顺序索引
             int idwErrorCode = 0;
-            int RecordCount = 0;        //记录计数
 
             List<Entity.Attendance> atts = new List<Entity.Attendance>();
             //临时存放记录
@@ -193,11 +188,7 @@ namespace ZKFinger.DBL
                                 out dwInOutMode, out dwYear, out dwMonth, out dwDay, out dwHour, out dwMinute,
                                 out dwSecond, ref dwWorkCode))
                 {
-                    RecordCount = RecordCount + 1;
-
                     Entity.Attendance att = new Entity.Attendance();
-
-                    dwSEnrollNumber = dwSEnrollNumber + 1;
 
                     att.EMP_NO = dwEnrollNumber1;
                     att.VerifyMode = dwVerifyMode;

@@ -23,7 +23,7 @@ namespace ZKFinger.DBL
         ZKFinger.DAL.Attendance dal = new ZKFinger.DAL.Attendance();
 
         /// <summary>
-        /// Passed to SDK calls as the machine number. getDateTime and setDateTime pass 1 directly.
+        /// Passed to SDK calls as the machine number.
         /// </summary>
         int dwMachineNumber = 1;
 
@@ -217,7 +217,7 @@ namespace ZKFinger.DBL
             
 
             object ret;
-            if (zkObj.GetDeviceTime(1, ref idwYear,ref idwMonth, ref idwDay, ref idwHour, ref idwMinute, ref idwSecond))
+            if (zkObj.GetDeviceTime(dwMachineNumber, ref idwYear,ref idwMonth, ref idwDay, ref idwHour, ref idwMinute, ref idwSecond))
             {
                 ret = new DateTime(idwYear, idwMonth, idwDay, idwHour, idwMinute, idwSecond);
             }
@@ -244,9 +244,9 @@ namespace ZKFinger.DBL
             int idwMinute = now.Minute;
             int idwSecond = now.Second;
             bool ret=false;
-            if (zkObj.SetDeviceTime2(1, idwYear, idwMonth, idwDay, idwHour, idwMinute, idwSecond))
+            if (zkObj.SetDeviceTime2(dwMachineNumber, idwYear, idwMonth, idwDay, idwHour, idwMinute, idwSecond))
             {
-                zkObj.RefreshData(1);
+                zkObj.RefreshData(dwMachineNumber);
                 ret = true;
             }
             else
