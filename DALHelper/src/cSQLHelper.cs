@@ -205,7 +205,6 @@ namespace DALHelper
         /// <returns>îùúðä îñåâ îùì ëúåöàä ùæå÷òä ëïàåáééçú</returns>
         public object executeScalar(string Sql)
         {
-            DataTable dt = new DataTable();
             SqlCommand cmd = new SqlCommand(Sql, getConnection());
             object val= null;
             try
@@ -736,7 +735,6 @@ namespace DALHelper
             // This local shadows the field with the same name; getConnection still sets the field,
             // and closeConnection then closes that field.
             SqlConnection con = getConnection();
-            bool flag = false;
 
             if (con != null)
             {
@@ -749,7 +747,7 @@ namespace DALHelper
                 }
                 else return false;
             }
-            else return flag;
+            else return false;
 
         }
 

@@ -10,8 +10,7 @@ namespace ZKFinger.DBL
     {
         public void Save(ZKFinger.Entity.Attendance att)
         {
-            ZKFinger.DAL.Attendance el = new DAL.Attendance();
-            el.Save(att);
+            new DAL.Attendance().Save(att);
         }
     }
 }

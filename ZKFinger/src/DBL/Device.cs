@@ -24,8 +24,7 @@ namespace ZKFinger.DBL
         /// <returns></returns>
         public List<Entity.Device> listDevices()
         {
-            ZKFinger.DAL.Device el = new ZKFinger.DAL.Device();
-            return el.lst();
+            return new ZKFinger.DAL.Device().lst();
         }
         //------------------------------数据代理结束----------
        

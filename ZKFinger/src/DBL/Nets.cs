@@ -1,6 +1,5 @@
 using System;
 using System.Net.NetworkInformation;
-using se = System.Net.NetworkInformation;
 
 namespace ZKFinger.DBL
 {
