@@ -30,7 +30,6 @@ namespace ZKFinger.DBL
         /// </summary>
         byte[] CapTmp = new byte[2048];
         int cbCapTmp = 2048;
-        int dbi = 0;
         /// <summary>
         /// Stop flag. Both capture loops run while this is false, and Disconnect sets it to true.
         /// </summary>
@@ -65,7 +64,7 @@ namespace ZKFinger.DBL
 
         /// <summary>
         /// DBInit must run here because InitDB and all matching use DbHandler. Device index 0 is
-        /// opened. Parameter 1 fills the width, 2 the height, and 3 is stored in dbi.
+        /// opened. Parameter 1 fills the width, 2 the height, and 3 the dpi.
         /// </summary>
         public void Start()
         {
@@ -92,7 +91,7 @@ namespace ZKFinger.DBL
                 size = 4;
 
                 zkfp2.GetParameters(DevHandler, 3, value, ref size);
-                zkfp2.ByteArray2Int(value, ref dbi);
+                zkfp2.ByteArray2Int(value, ref mfpDpi);
 
                 Thread captureThread;
                 if (!IDENTIFY)
